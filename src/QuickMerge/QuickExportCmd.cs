@@ -1,0 +1,88 @@
+/*
+ * Runs the Model Space command. After a licence and login check, it opens QuickExportWd over a
+ * PribenexSheetsTo1DwgVm inside a transaction group, rolls the group back and records activity
+ * through PluginActivityService. Every path returns Cancelled, including a refused licence and an
+ * exception.
+ */
+using System;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using LanvoRo.LicenseManager;
+using LanvoRo.LanvoRoConnect;
+using LanvoRo.Ribbon;
+using LanvoRo.Settings;
+using LanvoRo.SheetList;
+
+namespace LanvoRo.QuickMerge
+{
+    /// <summary>
+    /// Manual mode lets the command open its own TransactionGroup.
+    /// </summary>
+    [TransactionAttribute(TransactionMode.Manual)]
+    public class QuickExportCmd : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            UIApplication uiApp = commandData.Application;
+            UIDocument uiDoc = uiApp.ActiveUIDocument;
+            Application app = uiApp.Application;
+            Document doc = uiDoc.Document;
+
+            AuthService authService = new AuthService(uiApp);
+            // A failed check ends the command before the group is opened.
+            if (!authService.CheckLicenseAndLogin())
+            {
+                return Autodesk.Revit.UI.Result.Cancelled;
+            }
+
+            try
+            {
+                using (TransactionGroup TG = new TransactionGroup(doc))
+                {
+                    // CreateAppExportSettings runs inside the group, so anything it commits is
+                    // undone by the rollback below.
+                    TG.Start("LTM");
+                    ExportDWGoption.CreateAppExportSettings(doc);
+
+
+                    var vm = new PribenexSheetsTo1DwgVm(uiApp);
+                    var hwnd = uiApp.MainWindowHandle;
+                    var form = new QuickExportWd(vm);
+
+                    // 🔹 Gán parent window trước khi show
+                    new System.Windows.Interop.WindowInteropHelper(form as System.Windows.Window)
+                    {
+                        // Owning the dialog by Revit's main window keeps the modal window tied to
+                        // and above Revit.
+                        Owner = hwnd
+                    };
+
+                    form.ShowDialog();
+
+                    // An empty error text is replaced before activity is recorded.
+                    if (string.IsNullOrEmpty(PluginActivityService.ReportError))
+                    {
+                        PluginActivityService.ReportError = "No Error ♥";
+                    }
+
+                    // Rolling back discards every transaction committed within the group.
+                    TG.RollBack(); // commit or rollback if needed
+                    doc.Dispose();
+
+                    new PluginActivityService("LTM");
+                }
+
+                return Result.Cancelled;
+            }
+            catch (Exception)
+            {
+                // The failure path records the same activity, so an error is still logged; the
+                // exception itself is not passed back to Revit.
+                new PluginActivityService("LTM");
+                return Result.Cancelled;
+            }
+        }
+    }
+}
