@@ -13,7 +13,6 @@ using LanvoRo.Localization;
 using LanvoRo.LicenseManager;
 using LanvoRo.LanvoRoConnect;
 using LanvoRo.MultiLayout;
-using LanvoRo.Dockable;
 using LanvoRo.SheetList;
 using System.Windows.Interop;
 using System.IO;

@@ -75,7 +75,7 @@ public partial class SetLayers:Window{
     private void TransferDwgSettings(object sender, RoutedEventArgs e){
         // The waiting window is owned by this window and is closed on every exit path, the finally
         // block included.
-        WaitingWindow w = new WaitingWindow();
+        WelcomeWpf w = new WelcomeWpf();
         w.Owner = this;
         try{
             w.Show();
@@ -232,7 +232,7 @@ public class SettingDWGCmd:IExternalCommand{
             window.ShowDialog();  
             
             // Capture plugin activity
-            new PluginActivityService("Multi-layout");
+            new PluginActivityService(pluginName);
 
             // Reached only after the hub closes without throwing and the activity has been
             // recorded.

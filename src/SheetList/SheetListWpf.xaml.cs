@@ -244,7 +244,7 @@ namespace LanvoRo.SheetList
 
         private async Task LoadAllSheets()
         {
-            var waitingWindow = new WaitingWindow();
+            var waitingWindow = new WelcomeWpf();
             waitingWindow.Owner = this;
             try
             {
@@ -357,6 +357,14 @@ namespace LanvoRo.SheetList
         {
             var list = _vm.SelectedViewsExtension;
             list.Select(v => v.IsSelected = true).ToList();
+        }
+
+        /// <summary>
+        /// Hands the highlighted rows on to the view model, so a tick on one of them ticks them all.
+        /// </summary>
+        private void DataGridDWG_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            _vm.SelectedViewsExtension = DataGridDWG.SelectedItems.Cast<ViewExtensionSheet>().ToList();
         }
 
         /// <summary>
@@ -625,6 +633,15 @@ namespace LanvoRo.SheetList
                 dep = VisualTreeHelper.GetParent(dep);
             }
             return dep as DataGridRow;
+        }
+
+        private static T FindVisualParent<T>(DependencyObject dep) where T : DependencyObject
+        {
+            while (dep != null && !(dep is T))
+            {
+                dep = VisualTreeHelper.GetParent(dep);
+            }
+            return dep as T;
         }
 
         /// <summary>
