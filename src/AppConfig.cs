@@ -8,7 +8,7 @@
 using System.Reflection;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace LanvoRo;
 
@@ -20,10 +20,14 @@ public class AppConfig
 
     private AppConfig()
     {
-        DllFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        // CodeBase is where the DLL was loaded from, also when a host runs a shadow copy of it.
+        DllFolder = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
         var settingsFile = Path.Combine(SettingFolder, AppName + ".json");
-        if (File.Exists(settingsFile))
-            JsonConvert.PopulateObject(File.ReadAllText(settingsFile), this);
+        if (!File.Exists(settingsFile)) return;
+        var settings = JObject.Parse(File.ReadAllText(settingsFile));
+        LicenseServer = (string)settings[nameof(LicenseServer)] ?? LicenseServer;
+        AcadInstallFolder = (string)settings[nameof(AcadInstallFolder)] ?? _acadInstall;
+        AcadPluginsFolder = (string)settings[nameof(AcadPluginsFolder)] ?? _acadPlugins;
     }
 
     public string RibbonName { get; } = "LanvoRo";
@@ -36,9 +40,9 @@ public class AppConfig
     public ImageSource IconWindow => new BitmapImage(new Uri(Path.Combine(ImageFolder, "Icon app.png"), UriKind.Absolute));
 
     /// <summary>Settings read from Settings/LanvoRo.json.</summary>
-    [JsonProperty] public string LicenseServer { get; set; } = "http://127.0.0.1:47815/";
-    [JsonProperty] public string AcadInstallFolder { get => Environment.ExpandEnvironmentVariables(_acadInstall); set => _acadInstall = value; }
-    [JsonProperty] public string AcadPluginsFolder { get => Environment.ExpandEnvironmentVariables(_acadPlugins); set => _acadPlugins = value; }
+    public string LicenseServer { get; set; } = "http://127.0.0.1:47815/";
+    public string AcadInstallFolder { get => Environment.ExpandEnvironmentVariables(_acadInstall); set => _acadInstall = value; }
+    public string AcadPluginsFolder { get => Environment.ExpandEnvironmentVariables(_acadPlugins); set => _acadPlugins = value; }
     private string _acadInstall = @"%ProgramFiles%\Autodesk";
     private string _acadPlugins = @"%APPDATA%\Autodesk\ApplicationPlugins";
 

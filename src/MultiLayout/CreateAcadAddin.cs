@@ -91,18 +91,18 @@ public static class CreateAcadAddin
 
     public static bool CheckPremiumAcadAddinExist() => Directory.Exists(PluginPath(StandardBundle));
 
-    /// <summary>The Standard bundle's version from its PackageContents.xml (AppVersion).</summary>
-    public static Version PremiumAcadVersion()
+    /// <summary>Whether the Standard bundle's version (AppVersion in its PackageContents.xml) is recent enough.</summary>
+    public static bool PremiumAcadVersionOk(out Version version)
     {
         var contents = XDocument.Load(Path.Combine(PluginPath(StandardBundle), "PackageContents.xml"));
-        return Version.Parse((string)contents.Root.Attribute("AppVersion"));
+        version = Version.Parse((string)contents.Root.Attribute("AppVersion"));
+        return version >= MinStandardVersion;
     }
 
     /// <summary>False, after telling the user to update it, when the Standard bundle is too old.</summary>
     public static bool CheckPremiumAcadVersion()
     {
-        var version = PremiumAcadVersion();
-        if (version >= MinStandardVersion) return true;
+        if (PremiumAcadVersionOk(out var version)) return true;
         var text = TranslationManager.Translate("Msg_UpdateStandardAddin",
             "The installed LanvoRo Standard add-in for AutoCAD (version {0}) is older than this add-in needs ({1}).\nPlease update it.");
         MyMsgBox.Show(string.Format(text, version, MinStandardVersion), "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.Warning);
