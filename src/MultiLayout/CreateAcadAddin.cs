@@ -77,17 +77,8 @@ public static class CreateAcadAddin
         return !CheckBuiltInAcadAddinExist();
     }
 
-    public static void SilentRemoveBuiltin()
-    {
-        try
-        {
-            if (CheckBuiltInAcadAddinExist()) Directory.Delete(PluginPath(BuiltInBundle), true);
-        }
-        catch (Exception)
-        {
-            // ignored at shutdown
-        }
-    }
+    /// <summary>Removes the built-in bundle; a failure is ignored (Revit shutdown).</summary>
+    public static void SilentRemoveBuiltin() => ForceToRemoveBuiltin();
 
     public static bool CheckPremiumAcadAddinExist() => Directory.Exists(PluginPath(StandardBundle));
 
