@@ -37,7 +37,8 @@ namespace LanvoRo.SheetList;
 /// </summary>
 public class PribenexSheetsTo1DwgVm : ViewModelBase
 {
-    public ObservableCollection<ViewExtensionSheet> AllViewsExtension { get; set; } = new ObservableCollection<ViewExtensionSheet>();
+    public ObservableCollection<ViewExtensionSheet> AllViewsExtension { get => _allViewsExtension; set { _allViewsExtension = value; OnPropertyChanged(nameof(AllViewsExtension)); } }
+    private ObservableCollection<ViewExtensionSheet> _allViewsExtension = new ObservableCollection<ViewExtensionSheet>();
     public List<ViewExtensionSheet> SelectedViewsExtension { get; set; } = new List<ViewExtensionSheet>();
     public List<string> SheetSetList { get; set; } = new List<string>();
     /// <summary>

@@ -620,6 +620,7 @@ namespace LanvoRo.SheetList
                 if (oldIndex != -1 && newIndex != -1)
                 {
                     collection.Move(oldIndex, newIndex);
+                    e.Handled = true;
                 }
             }
         }
