@@ -41,9 +41,9 @@ namespace LanvoRo.MultiLayout
         /// <summary>
         /// Regex character class stripped from file and folder names. For example, "A-101 -
         /// Plan.Level 1" becomes "A-101 - PlanLevel 1": the dot is removed, while spaces and
-        /// hyphens stay.
+        /// hyphens stay. Backslashes and slashes are removed too.
         /// </summary>
-        private const string InvalidCharPattern = "[@&{}~;`:'\\()/<>#.]";
+        private const string InvalidCharPattern = "[@&{}~;`:'\\\\()/<>#.]";
         /// <summary>
         /// Caps the attempts in TryPrepareProjectDirectory. Each failed attempt moves on to a new
         /// numbered folder name, so at most ten names are tried.
@@ -382,13 +382,15 @@ namespace LanvoRo.MultiLayout
 
                 _viewModel.EvvaliaVuiVe();
 
-                // With separate files chosen, the run ends here after the export. No AutoCAD files
-                // are written and AutoCAD is not started.
-                if (_viewModel.NoMerging) return;
-                // Both JSON files are written before RunAcad starts AutoCAD.
-                WriteExportSheets();
-                WriteExportSettings();
-                RunAcad();
+                // With separate files chosen, no AutoCAD files are written and AutoCAD is not
+                // started; the skipped sheets are still reported.
+                if (!_viewModel.NoMerging)
+                {
+                    // Both JSON files are written before RunAcad starts AutoCAD.
+                    WriteExportSheets();
+                    WriteExportSettings();
+                    RunAcad();
+                }
 
                 if (!skipped.IsEmpty)
                 {
@@ -441,7 +443,8 @@ namespace LanvoRo.MultiLayout
 
         /// <summary>
         /// Returns early when no add-in is available. Otherwise it starts AutoCAD in the background
-        /// through RunAutoCadBg with the install path chosen in the combo box. Failures are logged.
+        /// through RunAutoCadBg with the install path chosen in the combo box. Failures are logged
+        /// and shown.
         /// </summary>
         private void RunAcad()
         {
@@ -465,7 +468,7 @@ namespace LanvoRo.MultiLayout
             catch (Exception ex)
             {
                 Logger.LogError(ex, AppConfig.Instance.Paths.LogPath);
-                new ShowError(ex);
+                new ShowError(ex).Show();
             }
         }
 
@@ -559,8 +562,10 @@ namespace LanvoRo.MultiLayout
                 RevitMessageBox.Show(ex.ToString(), string.Empty, MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 // Any other error is shown, then one retry follows with a new default
-                // DWGExportOptions that leaves the shared field untouched.
-                new ExportDWGoption(new DWGExportOptions(), _viewModel, vs.Id, directory.FullName, filename);
+                // DWGExportOptions, views still merged, that leaves the shared field untouched. A
+                // second failure is passed over, and the run goes on with the next sheet.
+                try { new ExportDWGoption(new DWGExportOptions { MergedViews = true }, _viewModel, vs.Id, directory.FullName, filename); }
+                catch (Exception) { }
             }
         }
 

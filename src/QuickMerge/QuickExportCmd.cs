@@ -1,8 +1,8 @@
 /*
  * Runs the Model Space command. After a licence and login check, it opens QuickExportWd over a
  * PribenexSheetsTo1DwgVm inside a transaction group, rolls the group back and records activity
- * through PluginActivityService. Every path returns Cancelled, including a refused licence and an
- * exception.
+ * through PluginActivityService. A refused licence and a closed dialog return Cancelled; an
+ * exception is recorded and returned to Revit as Failed with its message.
  */
 using System;
 using Autodesk.Revit.ApplicationServices;
@@ -69,19 +69,19 @@ namespace LanvoRo.QuickMerge
 
                     // Rolling back discards every transaction committed within the group.
                     TG.RollBack(); // commit or rollback if needed
-                    doc.Dispose();
 
                     new PluginActivityService("LTM");
                 }
 
                 return Result.Cancelled;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // The failure path records the same activity, so an error is still logged; the
-                // exception itself is not passed back to Revit.
+                // The failure path records the same activity with the error, and Revit shows the
+                // message.
+                message = PluginActivityService.ReportError = ex.Message;
                 new PluginActivityService("LTM");
-                return Result.Cancelled;
+                return Result.Failed;
             }
         }
     }

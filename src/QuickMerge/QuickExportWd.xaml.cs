@@ -452,10 +452,10 @@ namespace LanvoRo.QuickMerge
 			}
 			catch (Exception exception)
 			{
-				// Errors from launching AutoCAD are logged and do not stop the dialog from
-				// closing.
+				// Errors from launching AutoCAD are logged and shown, and do not stop the dialog
+				// from closing.
 				Logger.LogError(exception, AppConfig.Instance.Paths.LogPath, "", "");
-				new ShowError(exception);
+				new ShowError(exception).Show();
 			}
 		}
 
@@ -523,7 +523,10 @@ namespace LanvoRo.QuickMerge
 			catch (Exception ex)
 			{
 				MyMsgBox.Show(ex.ToString(), string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
-				new ExportDWGoption(new DWGExportOptions(), _viewModel, vs.Id, directory.FullName, exportName);
+				// One retry with default options, views still merged; the error is already shown,
+				// so a second failure is passed over and the batch goes on with the next sheet.
+				try { new ExportDWGoption(new DWGExportOptions { MergedViews = true }, _viewModel, vs.Id, directory.FullName, exportName); }
+				catch (Exception) { }
 			}
 		}
 

@@ -77,6 +77,7 @@ public partial class SetLayers:Window{
         // block included.
         WelcomeWpf w = new WelcomeWpf();
         w.Owner = this;
+        Document docX = null;
         try{
             w.Show();
             w.GuideText.Text = TranslationManager.Translate("Msg_CopyDwgSettings", "Copy DWG settings...");
@@ -89,7 +90,7 @@ public partial class SetLayers:Window{
             
             // The source project is opened through OpenDocs with the path chosen in the file
             // dialog.
-            Document docX = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrownSavePath.PathX, false, false, true, false);
+            docX = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrownSavePath.PathX, false, false, true, false);
 
             // Choosing the active project as its own source is refused by comparing full paths.
             if(docX.PathName == _vm.Doc.PathName){
@@ -129,15 +130,18 @@ public partial class SetLayers:Window{
             }
             
             // A source document that is also linked into the session stays open; otherwise it is
-            // closed, passing true for saving changes.
+            // closed without saving, since nothing in it was changed.
             if(!docX.IsLinked){
-                docX.Close(true);
+                docX.Close(false);
             }
         }
         catch(Exception exception){
             // Any Revit or file error is shown to the user, and the finally block still closes the
-            // waiting window.
+            // waiting window. A source that was opened for the transfer is closed without saving.
             MyMsgBox.Show(exception.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+            if(docX != null && docX.IsValidObject && !docX.IsLinked && docX.PathName != _vm.Doc.PathName){
+                docX.Close(false);
+            }
         }
         finally{
             w.Close();

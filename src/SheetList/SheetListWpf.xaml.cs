@@ -324,9 +324,9 @@ namespace LanvoRo.SheetList
                     await Task.Delay(1);
                 }
                 
-                // Sizes are appended once per sheet, repeats included. The constructor's Distinct
-                // has already run by this point and does not apply to them.
-                _vm.PaperSizeList.AddRange(tempPaperSizes);
+                // Only sizes not yet in the list are appended, each once, so a reload or re-sort
+                // adds no repeats.
+                _vm.PaperSizeList.AddRange(tempPaperSizes.Except(_vm.PaperSizeList).ToList());
                 
                 foreach (var item in tempViewExtensions)
                 {

@@ -2,8 +2,9 @@
  * Supports sheet export with three pieces: a window describing the two CAD plug-in editions, a
  * static helper that works out each sheet's paper size, and a splash window that can load text and
  * font settings from JSON. The paper-size helper keeps three parallel lists in static fields, one
- * entry per sheet in the order given. It saves them with the document title and sheet count, so a
- * later call for the same title and count reuses them instead of reading title blocks again. The
+ * entry per sheet in the order given. It saves them with the document title, the sheet count and a
+ * key of the sheets and their title block sizes, so a later call for the same sheets with unchanged
+ * title blocks reuses them instead of reading each sheet's title block again. The
  * info window fills its labels from translations and opens its link through the shell. The splash
  * window loads its icon when built and reads its settings only when ReadJson is called.
  */
@@ -164,8 +165,8 @@ public static class ViewTools
                 // ignored
             }
         }
-        // Saving here lets the next call with the same document title and sheet count skip the
-        // collector loop.
+        // Saving here lets the next call with the same document title, sheets and title block
+        // sizes skip the collector loop.
         WriteSheetList(doc, vsList);
         return (_sizeList, _heightList, _widthList);
 
@@ -206,9 +207,9 @@ public static class ViewTools
         return sheetSize;
     }
     /// <summary>
-    /// Returns true only when the cache file parses and its title and sheet count equal the current
-    /// ones; the static lists then point at the deserialized lists. Any read or parse error counts
-    /// as a miss, so the caller recomputes.
+    /// Returns true only when the cache file parses and its title, sheet count and sheets key equal
+    /// the current ones; the static lists then point at the deserialized lists. Any read or parse
+    /// error counts as a miss, so the caller recomputes.
     /// </summary>
     private static bool ReadSheetList(Document doc, List<ViewSheet> vsList)
     {
@@ -222,9 +223,8 @@ public static class ViewTools
             EvvaliaMayman toDoItem = new EvvaliaMayman();
             toDoItem = JsonConvert.DeserializeObject<EvvaliaMayman>(fileContent);
 
-            // The title and sheet count are the only checks made before the cached sizes are
-            // reused.
-            if (doc.Title != toDoItem.DocTitle || vsList.Count != toDoItem.SheetCount)
+            // Another set of sheets, or a title block added, removed or resized, changes the key.
+            if (doc.Title != toDoItem.DocTitle || vsList.Count != toDoItem.SheetCount || SheetsKey(doc, vsList) != toDoItem.SheetsKey)
             {
                 return false;
             }
@@ -241,7 +241,7 @@ public static class ViewTools
     }
     /// <summary>
     /// The file is overwritten each time, so only the last document's sizes are kept, tagged with
-    /// the title and count that ReadSheetList compares.
+    /// the title, count and sheets key that ReadSheetList compares.
     /// </summary>
     private static void WriteSheetList(Document doc, List<ViewSheet> vsList)
     {
@@ -251,6 +251,7 @@ public static class ViewTools
         evvaliaMayMan.widthList = _widthList;
         evvaliaMayMan.DocTitle = doc.Title;
         evvaliaMayMan.SheetCount = vsList.Count;
+        evvaliaMayMan.SheetsKey = SheetsKey(doc, vsList);
 
         string saveContent = JsonConvert.SerializeObject(evvaliaMayMan, Formatting.Indented);
         File.WriteAllText(AppConfig.Instance.Paths.SheetListFile, saveContent);
@@ -266,6 +267,19 @@ public static class ViewTools
         public List<double> widthList;
         public string DocTitle;
         public double SheetCount;
+        public string SheetsKey;
+    }
+
+    /// <summary>
+    /// Each sheet's id and printability with the raw sizes of the title blocks on it, in vsList
+    /// order; all title blocks are read with one collector.
+    /// </summary>
+    private static string SheetsKey(Document doc, List<ViewSheet> vsList)
+    {
+        var titleBlocks = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_TitleBlocks)
+            .WhereElementIsNotElementType().ToElements()
+            .ToLookup(e => e.OwnerViewId, e => $"{e.get_Parameter(BuiltInParameter.SHEET_WIDTH)?.AsDouble()}x{e.get_Parameter(BuiltInParameter.SHEET_HEIGHT)?.AsDouble()}");
+        return string.Join(";", vsList.Select(v => $"{v.Id}:{v.CanBePrinted}:{string.Join(",", titleBlocks[v.Id])}"));
     }
 }
 #endregion

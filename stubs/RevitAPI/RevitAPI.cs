@@ -188,6 +188,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in: the category and, for view-specific elements, the owning view.</summary>
         public BuiltInCategory StandInCategory { get; set; } = BuiltInCategory.INVALID;
         public ElementId StandInOwnerViewId { get; set; } = ElementId.InvalidElementId;
+        public ElementId OwnerViewId => StandInOwnerViewId;
     }
 
     public class ElementSet : IEnumerable
@@ -366,6 +367,7 @@ namespace Autodesk.Revit.DB
         public string Title { get; }
         public string PathName { get; }
         public bool IsLinked { get; set; }
+        public bool IsValidObject => !StandInIsClosed;
         public PrintManager PrintManager { get; } = new PrintManager();
 
         /// <summary>Stand-in: every element of the model, in creation order.</summary>

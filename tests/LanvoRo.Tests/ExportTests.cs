@@ -42,7 +42,7 @@ public class ExportTests : TempFolderTest
     }
 
     [Fact]
-    public void PaperSizesFromTitleBlocksAreCachedPerTitleAndCount()
+    public void PaperSizesFromTitleBlocksFollowOtherSheetsAndChangedTitleBlocks()
     {
         var model = new TestModel("PaperSizes");
         var sheets = new[] { model.Sheet("A1", "Plan", "420", "297"), model.Sheet("A2", "Empty") }.ToList();
@@ -52,8 +52,11 @@ public class ExportTests : TempFolderTest
         Assert.Equal(297 / 304.8, heights[0], 6);
         Assert.Equal(0, widths[1]);
 
+        var others = new[] { model.Sheet("B1", "Section", "594", "420"), sheets[1] }.ToList();
+        Assert.Equal("594x420 (A2)", ViewTools.GetPaperSizeEachSheet(model.Doc, others).sizeList[0]);
+
         model.Doc.StandInElements.RemoveAll(e => e is FamilyInstance);
-        Assert.Equal("420x297 (A3)", ViewTools.GetPaperSizeEachSheet(model.Doc, sheets).sizeList[0]);
+        Assert.Equal("?!", ViewTools.GetPaperSizeEachSheet(model.Doc, sheets).sizeList[0]);
     }
 
     [Fact]
