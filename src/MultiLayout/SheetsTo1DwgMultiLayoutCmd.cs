@@ -35,7 +35,7 @@ namespace LanvoRo.MultiLayout
                     var vm = new PribenexSheetsTo1DwgVm(uiApp);
                     var form = new SheetsTo1DwgMultiLayoutWd(vm);
                     new System.Windows.Interop.WindowInteropHelper(form) { Owner = uiApp.MainWindowHandle };
-                    form.ShowDialog();
+                    if (!form.IsClosed) form.ShowDialog();
 
                     if (string.IsNullOrEmpty(PluginActivityService.ReportError))
                     {

@@ -228,13 +228,14 @@ namespace LanvoRo.MultiLayout
             if (!ViewSheets.Any()) if (!OpenSheetList()) return false;
 
             // The selection is read again because the picker may have changed it. The paper and
-            // orientation lists are built from this same list so they stay aligned with
-            // ViewSheets.
+            // orientation lists are built from its printable sheets, so they stay aligned with
+            // _sheetFiles, which gets no entry for a skipped sheet.
             var selectedSheetList = _viewModel.AllViewsExtension.Where(sheet => sheet.IsSelected).ToList();
             ViewSheets = selectedSheetList.Select(v => v.View).ToList();
-            _paperWidthList = selectedSheetList.Select(s => s.PaperWidth).ToList();
-            _paperHeightList = selectedSheetList.Select(s => s.PaperHeight).ToList();
-            _orientationList = selectedSheetList.Select(s => s.OrientationStt).ToList();
+            var printable = selectedSheetList.Where(s => s.View.CanBePrinted).ToList();
+            _paperWidthList = printable.Select(s => s.PaperWidth).ToList();
+            _paperHeightList = printable.Select(s => s.PaperHeight).ToList();
+            _orientationList = printable.Select(s => s.OrientationStt).ToList();
 
             _printerName = _viewModel.Doc.PrintManager.PrinterName;
 
@@ -470,6 +471,18 @@ namespace LanvoRo.MultiLayout
                 Logger.LogError(ex, AppConfig.Instance.Paths.LogPath);
                 new ShowError(ex).Show();
             }
+        }
+
+        /// <summary>
+        /// Set when the window closes; the constructor closes it when AutoCAD stays open or the
+        /// add-in cannot be used, and the command then does not show it.
+        /// </summary>
+        public bool IsClosed { get; private set; }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            IsClosed = true;
+            base.OnClosed(e);
         }
 
         private void CatchTotalExceptions(Exception ex)
@@ -910,7 +923,8 @@ namespace LanvoRo.MultiLayout
                 _viewModel.ChangeColorEntity = myDeserializeObject.ChangeColorEntity;
                 _viewModel.RasterToOle = myDeserializeObject.RasterToOle;
                 _viewModel.RunAcadVisible = myDeserializeObject.RunAcadVisible;
-                _viewModel.NoMerging = myDeserializeObject.NoMerging;
+                // An unavailable add-in keeps the separate-file export that WarningAddin chose.
+                _viewModel.NoMerging = myDeserializeObject.NoMerging || AddinStt.Content?.ToString() == UNAVAILABLE;
                 _viewModel.OpenFile2 = myDeserializeObject.OpenFile2;
                 _viewModel.ShowSettings = myDeserializeObject.ShowSettings;
                 _viewModel.MergeLayers = myDeserializeObject.MergeLayers;

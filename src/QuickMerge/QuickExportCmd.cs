@@ -59,7 +59,7 @@ namespace LanvoRo.QuickMerge
                         Owner = hwnd
                     };
 
-                    form.ShowDialog();
+                    if (!form.IsClosed) form.ShowDialog();
 
                     // An empty error text is replaced before activity is recorded.
                     if (string.IsNullOrEmpty(PluginActivityService.ReportError))

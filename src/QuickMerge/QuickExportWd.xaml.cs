@@ -460,6 +460,18 @@ namespace LanvoRo.QuickMerge
 		}
 
 		/// <summary>
+		///     Set when the window closes; the constructor closes it when AutoCAD stays open or the
+		///     add-in cannot be used, and the command then does not show it.
+		/// </summary>
+		public bool IsClosed { get; private set; }
+
+		protected override void OnClosed(EventArgs e)
+		{
+			IsClosed = true;
+			base.OnClosed(e);
+		}
+
+		/// <summary>
 		///     Will close this form and show the exception message Only call when have exception which needed be catch
 		/// </summary>
 		private void CatchTotalExceptions(Exception ex)

@@ -78,6 +78,7 @@ public partial class SetLayers:Window{
         WelcomeWpf w = new WelcomeWpf();
         w.Owner = this;
         Document docX = null;
+        bool wasOpen = false;
         try{
             w.Show();
             w.GuideText.Text = TranslationManager.Translate("Msg_CopyDwgSettings", "Copy DWG settings...");
@@ -89,7 +90,9 @@ public partial class SetLayers:Window{
             }
             
             // The source project is opened through OpenDocs with the path chosen in the file
-            // dialog.
+            // dialog. One that was already open in the session is handed back as it is, and is
+            // left open.
+            wasOpen = _vm.UiApp.Application.Documents.Cast<Document>().Any(d => string.Equals(d.PathName, BrownSavePath.PathX, StringComparison.OrdinalIgnoreCase));
             docX = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrownSavePath.PathX, false, false, true, false);
 
             // Choosing the active project as its own source is refused by comparing full paths.
@@ -101,14 +104,16 @@ public partial class SetLayers:Window{
             }
             
             // Every ExportDWGSettings element of the source project is collected; an empty result
-            // closes the source without saving and stops.
+            // closes the source without saving, unless it was already open, and stops.
             List<ExportDWGSettings> docXDwgSettings = new FilteredElementCollector(docX)
                 .OfClass(typeof(ExportDWGSettings)).Cast<ExportDWGSettings>().ToList();
             if(!docXDwgSettings.Any()){
                 w.Close();
                 MyMsgBox.Show(TranslationManager.Translate("Err_NoDwgSettings", "No DWG settings are present in the .rvt file!"),"LanvoRo Notification!",
                     MessageBoxButton.OK,MessageBoxImage.None);
-                docX.Close(false);
+                if(!docX.IsLinked && !wasOpen){
+                    docX.Close(false);
+                }
                 return;
             } 
             
@@ -118,7 +123,7 @@ public partial class SetLayers:Window{
                 // active document, A's options are overwritten and B is created with its source
                 // options, all in one transaction.
                 foreach (ExportDWGSettings dwgSetting in docXDwgSettings){
-                    ExportDWGSettings findSetting = _vm.DWGSettings.FirstOrDefault(s => s.Name == dwgSetting.Name);
+                    ExportDWGSettings findSetting = ExportDWGSettings.FindByName(_vm.Doc, dwgSetting.Name);
                     if(findSetting != null){
                         findSetting.SetDWGExportOptions(dwgSetting.GetDWGExportOptions());
                     }
@@ -129,9 +134,9 @@ public partial class SetLayers:Window{
                 tx.Commit();
             }
             
-            // A source document that is also linked into the session stays open; otherwise it is
-            // closed without saving, since nothing in it was changed.
-            if(!docX.IsLinked){
+            // A source document that is also linked into the session, or was already open, stays
+            // open; otherwise it is closed without saving, since nothing in it was changed.
+            if(!docX.IsLinked && !wasOpen){
                 docX.Close(false);
             }
         }
@@ -139,7 +144,7 @@ public partial class SetLayers:Window{
             // Any Revit or file error is shown to the user, and the finally block still closes the
             // waiting window. A source that was opened for the transfer is closed without saving.
             MyMsgBox.Show(exception.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
-            if(docX != null && docX.IsValidObject && !docX.IsLinked && docX.PathName != _vm.Doc.PathName){
+            if(docX != null && docX.IsValidObject && !docX.IsLinked && !wasOpen){
                 docX.Close(false);
             }
         }

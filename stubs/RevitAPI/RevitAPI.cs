@@ -73,6 +73,14 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Stand-in: the .rvt files this session can open, by user-visible path.</summary>
         public Dictionary<string, Autodesk.Revit.DB.Document> StandInFiles { get; } = new Dictionary<string, Autodesk.Revit.DB.Document>(StringComparer.OrdinalIgnoreCase);
 
+        private readonly List<Autodesk.Revit.DB.Document> _opened = new List<Autodesk.Revit.DB.Document>();
+
+        /// <summary>The documents open in the session: the stand-in lists those opened through it and not closed since.</summary>
+        public Autodesk.Revit.DB.DocumentSet Documents
+        {
+            get { var set = new Autodesk.Revit.DB.DocumentSet(); set.AddRange(_opened.Where(d => d.IsValidObject)); return set; }
+        }
+
         /// <summary>Stand-in: the options the last open was asked for.</summary>
         public Autodesk.Revit.DB.OpenOptions StandInLastOpenOptions { get; private set; }
 
@@ -82,6 +90,7 @@ namespace Autodesk.Revit.ApplicationServices
                 throw new Autodesk.Revit.Exceptions.FileNotFoundException("The file does not exist: " + modelPath.UserVisiblePath);
             StandInLastOpenOptions = openOptions;
             doc.StandInIsClosed = false;
+            if (!_opened.Contains(doc)) _opened.Add(doc);
             return doc;
         }
     }
@@ -236,6 +245,8 @@ namespace Autodesk.Revit.DB
     {
         public bool Insert(View view) { Add(view); return true; }
     }
+
+    public class DocumentSet : List<Document> { }
 
     public class ViewSheetSet : Element
     {
