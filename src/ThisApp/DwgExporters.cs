@@ -119,7 +119,8 @@ public static class ViewTools
     public static (List<string> sizeList, List<double> heightList, List<double> widthList) GetPaperSizeEachSheet(Document doc, List<ViewSheet> vsList)
     {
         
-        if(ReadSheetList(doc, vsList)) return (_sizeList, _heightList, _widthList);
+        var sheetsKey = SheetsKey(doc, vsList);
+        if(ReadSheetList(doc, vsList, sheetsKey)) return (_sizeList, _heightList, _widthList);
 
         _sizeList = new List<string>();
         _heightList = new List<double>();
@@ -167,7 +168,7 @@ public static class ViewTools
         }
         // Saving here lets the next call with the same document title, sheets and title block
         // sizes skip the collector loop.
-        WriteSheetList(doc, vsList);
+        WriteSheetList(doc, vsList, sheetsKey);
         return (_sizeList, _heightList, _widthList);
 
     }
@@ -211,7 +212,7 @@ public static class ViewTools
     /// the current ones; the static lists then point at the deserialized lists. Any read or parse
     /// error counts as a miss, so the caller recomputes.
     /// </summary>
-    private static bool ReadSheetList(Document doc, List<ViewSheet> vsList)
+    private static bool ReadSheetList(Document doc, List<ViewSheet> vsList, string sheetsKey)
     {
         try
         {
@@ -224,7 +225,7 @@ public static class ViewTools
             toDoItem = JsonConvert.DeserializeObject<EvvaliaMayman>(fileContent);
 
             // Another set of sheets, or a title block added, removed or resized, changes the key.
-            if (doc.Title != toDoItem.DocTitle || vsList.Count != toDoItem.SheetCount || SheetsKey(doc, vsList) != toDoItem.SheetsKey)
+            if (doc.Title != toDoItem.DocTitle || vsList.Count != toDoItem.SheetCount || sheetsKey != toDoItem.SheetsKey)
             {
                 return false;
             }
@@ -243,7 +244,7 @@ public static class ViewTools
     /// The file is overwritten each time, so only the last document's sizes are kept, tagged with
     /// the title, count and sheets key that ReadSheetList compares.
     /// </summary>
-    private static void WriteSheetList(Document doc, List<ViewSheet> vsList)
+    private static void WriteSheetList(Document doc, List<ViewSheet> vsList, string sheetsKey)
     {
         EvvaliaMayman evvaliaMayMan = new EvvaliaMayman();
         evvaliaMayMan.sizeList = _sizeList;
@@ -251,7 +252,7 @@ public static class ViewTools
         evvaliaMayMan.widthList = _widthList;
         evvaliaMayMan.DocTitle = doc.Title;
         evvaliaMayMan.SheetCount = vsList.Count;
-        evvaliaMayMan.SheetsKey = SheetsKey(doc, vsList);
+        evvaliaMayMan.SheetsKey = sheetsKey;
 
         string saveContent = JsonConvert.SerializeObject(evvaliaMayMan, Formatting.Indented);
         File.WriteAllText(AppConfig.Instance.Paths.SheetListFile, saveContent);
