@@ -381,7 +381,7 @@ namespace LanvoRo.MultiLayout
                 // is D:\Out\Tower.dwg, while the sheets are in D:\Out\Tower.
                 _filePath = Path.Combine(directoryPath, projectTitle + ".dwg");
 
-                _viewModel.EvvaliaVuiVe();
+                _viewModel.WriteJson();
 
                 // With separate files chosen, no AutoCAD files are written and AutoCAD is not
                 // started; the skipped sheets are still reported.

@@ -121,7 +121,7 @@ namespace LanvoRo.OneLayout
                 GenSheetSetManager = vm.GenSheetSetManager
             };
             File.WriteAllText(AppConfig.Instance.Paths.AcadCmdFile, JsonConvert.SerializeObject(command, Formatting.Indented));
-            vm.EvvaliaVuiVe();
+            vm.WriteJson();
             return command;
         }
     }

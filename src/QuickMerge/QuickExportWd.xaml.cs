@@ -365,7 +365,7 @@ namespace LanvoRo.QuickMerge
 				// With a single argument Path.Combine returns the project title itself, so
 				// FileName in the scale JSON is the document title.
 				_fileName = Path.Combine(projectTitle);
-				_viewModel.EvvaliaVuiVe();
+				_viewModel.WriteJson();
 				// The settings and both scale files are written before RunAcad, which comes last.
 				WriteExportSettings();
 				WriteLayoutScaleInfo();

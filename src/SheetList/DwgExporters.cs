@@ -3,7 +3,7 @@
  * save path, plus a string comparer and the builder of the parameter list offered for sorting
  * sheets. The view model's constructor collects sheet sets, DWG export setups and drawing sheets
  * from the active document and sets option defaults. ReadJson then lays saved choices from the
- * layout settings file over them, and EvvaliaVuiVe writes the current choices back to that same
+ * layout settings file over them, and WriteJson writes the current choices back to that same
  * file. Properties the dialog must watch raise OnPropertyChanged; plain auto-properties are read
  * whenever they are used. InitParameters takes parameter names from the first sheet only and puts
  * a translated none entry first.
@@ -160,7 +160,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
         // the constructor body, so the list is already filled here.
         SeLocation = ViewtitleLocations.FirstOrDefault();
 
-        // Among these defaults, ReadJson replaces only NoAsIndicated and OpenFile; EvvaliaVuiVe
+        // Among these defaults, ReadJson replaces only NoAsIndicated and OpenFile; WriteJson
         // does not save the rest.
         OpacityNumber = 100;
         CombineText = true;
@@ -307,7 +307,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
     /// saved. Any failure, such as an unwritable path, is swallowed, so the caller gets no sign
     /// that the save did not happen.
     /// </summary>
-    public void EvvaliaVuiVe()
+    public void WriteJson()
     {
         try
         {
@@ -350,20 +350,20 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
         try
         {
             var fileContent = File.ReadAllText(AppConfig.Instance.Paths.OneLayoutFtFile);
-            var toDoItem = JsonConvert.DeserializeObject<OneLayoutClass>(fileContent);
-            SelectView = toDoItem.SelectView;
-            ViewSet = toDoItem.ViewSet;
-            OpenFile = toDoItem.OpenFile;
-            Pathx = toDoItem.Pathx;
-            SheetSymbol = toDoItem.SheetSymbol;
-            SheetNumber = toDoItem.SheetNumber;
-            SheetScale = toDoItem.SheetScale;
-            SheetName = toDoItem.SheetName;
-            ExportSetting = toDoItem.ExportSetting;
-            TextNoteValue = toDoItem.TextNoteValue;
-            BarOnTop = toDoItem.BarOnTop;
-            NoAsIndicated = toDoItem.NoAsIndicated;
-            DirPath = toDoItem.DirPath;
+            var saved = JsonConvert.DeserializeObject<OneLayoutClass>(fileContent);
+            SelectView = saved.SelectView;
+            ViewSet = saved.ViewSet;
+            OpenFile = saved.OpenFile;
+            Pathx = saved.Pathx;
+            SheetSymbol = saved.SheetSymbol;
+            SheetNumber = saved.SheetNumber;
+            SheetScale = saved.SheetScale;
+            SheetName = saved.SheetName;
+            ExportSetting = saved.ExportSetting;
+            TextNoteValue = saved.TextNoteValue;
+            BarOnTop = saved.BarOnTop;
+            NoAsIndicated = saved.NoAsIndicated;
+            DirPath = saved.DirPath;
             // The saved output folder is recreated when it no longer exists, so later writes there
             // have a folder to go into.
             DirectoryInfo dirInfo = new DirectoryInfo(DirPath);
@@ -371,13 +371,13 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
             {
                 Directory.CreateDirectory(dirInfo.FullName);
             }
-            SeFileName = toDoItem.SeFileName;
-            SePortraitIndex = toDoItem.SePortraitIndex;
+            SeFileName = saved.SeFileName;
+            SePortraitIndex = saved.SePortraitIndex;
             // A saved setup name is used only if an export setup of that name still exists in this
             // document; otherwise the constructor's choice stays.
-            if (SettingList.Contains(toDoItem.SelectedSL))
+            if (SettingList.Contains(saved.SelectedSL))
             {
-                SelectedSL = toDoItem.SelectedSL;
+                SelectedSL = saved.SelectedSL;
             }
         }
         catch

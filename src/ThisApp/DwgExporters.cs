@@ -221,18 +221,17 @@ public static class ViewTools
                 return false;
             }
             var fileContent = File.ReadAllText(AppConfig.Instance.Paths.SheetListFile);
-            EvvaliaMayman toDoItem = new EvvaliaMayman();
-            toDoItem = JsonConvert.DeserializeObject<EvvaliaMayman>(fileContent);
+            var cache = JsonConvert.DeserializeObject<SheetSizeCache>(fileContent);
 
             // Another set of sheets, or a title block added, removed or resized, changes the key.
-            if (doc.Title != toDoItem.DocTitle || vsList.Count != toDoItem.SheetCount || sheetsKey != toDoItem.SheetsKey)
+            if (doc.Title != cache.DocTitle || vsList.Count != cache.SheetCount || sheetsKey != cache.SheetsKey)
             {
                 return false;
             }
             
-            _sizeList = toDoItem.sizeList;
-            _heightList = toDoItem.heightList;
-            _widthList = toDoItem.widthList;
+            _sizeList = cache.sizeList;
+            _heightList = cache.heightList;
+            _widthList = cache.widthList;
             return true;
         }
         catch (Exception)
@@ -246,22 +245,22 @@ public static class ViewTools
     /// </summary>
     private static void WriteSheetList(Document doc, List<ViewSheet> vsList, string sheetsKey)
     {
-        EvvaliaMayman evvaliaMayMan = new EvvaliaMayman();
-        evvaliaMayMan.sizeList = _sizeList;
-        evvaliaMayMan.heightList = _heightList;
-        evvaliaMayMan.widthList = _widthList;
-        evvaliaMayMan.DocTitle = doc.Title;
-        evvaliaMayMan.SheetCount = vsList.Count;
-        evvaliaMayMan.SheetsKey = sheetsKey;
+        SheetSizeCache cache = new SheetSizeCache();
+        cache.sizeList = _sizeList;
+        cache.heightList = _heightList;
+        cache.widthList = _widthList;
+        cache.DocTitle = doc.Title;
+        cache.SheetCount = vsList.Count;
+        cache.SheetsKey = sheetsKey;
 
-        string saveContent = JsonConvert.SerializeObject(evvaliaMayMan, Formatting.Indented);
+        string saveContent = JsonConvert.SerializeObject(cache, Formatting.Indented);
         File.WriteAllText(AppConfig.Instance.Paths.SheetListFile, saveContent);
     }
     /// <summary>
     /// JSON shape of the sheet-size cache; the field names are the JSON keys, so renaming one stops
     /// it from being read from existing files.
     /// </summary>
-    public class EvvaliaMayman
+    public class SheetSizeCache
     {
         public List<string> sizeList;
         public List<double> heightList;
@@ -326,24 +325,24 @@ public partial class WelcomeWpf
     public void ReadJson()
     {
         var fileContent = File.ReadAllText(AppConfig.Instance.Paths.GeneralSettingsFile);
-        var toDoItem = JsonConvert.DeserializeObject<EvvaliaMayMan>(fileContent);
-        LoadingText = toDoItem.LoadingText;
-        ImageHeight = toDoItem.ImageHeight;
-        ImageWidth = toDoItem.ImageWidth;
-        DestFileName = toDoItem.DestFileName;
+        var settings = JsonConvert.DeserializeObject<SplashSettings>(fileContent);
+        LoadingText = settings.LoadingText;
+        ImageHeight = settings.ImageHeight;
+        ImageWidth = settings.ImageWidth;
+        DestFileName = settings.DestFileName;
         // The JSON key is ImageSourceCk, stored here as ImageSourceCheck.
-        ImageSourceCheck = toDoItem.ImageSourceCk;
-        CtFontFamily = toDoItem.CtFontFamily;
-        CtFontStretch = toDoItem.CtFontStretch;
-        CtFontStyle = toDoItem.CtFontStyle;
-        CtFontWeight = toDoItem.CtFontWeight;
-        CtFontSize = toDoItem.CtFontSize;
+        ImageSourceCheck = settings.ImageSourceCk;
+        CtFontFamily = settings.CtFontFamily;
+        CtFontStretch = settings.CtFontStretch;
+        CtFontStyle = settings.CtFontStyle;
+        CtFontWeight = settings.CtFontWeight;
+        CtFontSize = settings.CtFontSize;
     }
     /// <summary>
     /// Shape of the general settings JSON; keys absent from the file leave the field at its type's
     /// default.
     /// </summary>
-    public class EvvaliaMayMan
+    public class SplashSettings
     {
         public string LoadingText;
         public int ImageHeight;

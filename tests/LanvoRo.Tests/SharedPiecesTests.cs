@@ -50,7 +50,7 @@ public class SharedPiecesTests : TempFolderTest
         {
             SelectedSL = "First", Pathx = Temp + "/out.dwg", DirPath = Temp + "/out", SheetNumber = "A1", SeFileName = 1, OpenFile = false
         };
-        vm.EvvaliaVuiVe();
+        vm.WriteJson();
 
         var restored = new PribenexSheetsTo1DwgVm(model.UiApp);
         restored.ReadJson();
