@@ -606,9 +606,9 @@ namespace LanvoRo.MultiLayout
         /// </summary>
         private void btnBr_Click(object sender, RoutedEventArgs e)
         {
-            var isTrue = new BrownSavePath().BrownFolder();
+            var isTrue = new BrowseSavePath().BrowseFolder();
             if (!isTrue) return;
-            Browse.Text = _viewModel.DirPath = BrownSavePath.FolderPathX;
+            Browse.Text = _viewModel.DirPath = BrowseSavePath.FolderPath;
             Browse2.Text = GetRelativePath(Browse.Text);
         }
 

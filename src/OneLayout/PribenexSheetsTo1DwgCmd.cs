@@ -47,7 +47,7 @@ namespace LanvoRo.OneLayout
                     MyMsgBox.Show(TranslationManager.Translate("Err_SelectSheetExport", "Please select at least one sheet to export!"), "LanvoRo Notification!");
                     return Result.Cancelled;
                 }
-                if (!vm.BrownSavePath()) return Result.Cancelled;
+                if (!vm.BrowseSavePath()) return Result.Cancelled;
                 if (!CreateAcadAddin.EnsureAutoCadClosed() || !PrepareAcadAddin()) return Result.Cancelled;
 
                 ExportSheets(vm);

@@ -567,11 +567,11 @@ namespace LanvoRo.QuickMerge
 		/// </summary>
 		private void btnBr_Click(object sender, RoutedEventArgs e)
 		{
-			var result = new BrownSavePath().BrownFolder();
+			var result = new BrowseSavePath().BrowseFolder();
 			if (!result) return;
 			// Stores the chosen folder in both the hidden full-path box and the view model; the
 			// visible box shows a shortened form.
-			Browse.Text = _viewModel.DirPath = BrownSavePath.FolderPathX;
+			Browse.Text = _viewModel.DirPath = BrowseSavePath.FolderPath;
 			Browse2.Text = GetRelativePath(Browse.Text);
 		}
 

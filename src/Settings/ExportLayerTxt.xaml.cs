@@ -68,7 +68,7 @@ public partial class ExportLayerTxt:Window {
     private void ExportLayers_btn(object sender, RoutedEventArgs e){
         //Create/Browse new/existing Layers.txt
 
-        bool result = new BrownSavePath().BrownSaveLayerFile(_vm.SelectedSL);
+        bool result = new BrowseSavePath().BrowseSaveLayerFile(_vm.SelectedSL);
         if(!result){
             return;
         }
@@ -110,14 +110,14 @@ public partial class ExportLayerTxt:Window {
             }
         }
 
-        // Written to the path held in BrownSavePath.ExportFileTxt once BrownSaveLayerFile has
+        // Written to the path held in BrowseSavePath.ExportFileTxt once BrowseSaveLayerFile has
         // returned true; an existing file at that path is overwritten.
-        File.WriteAllText(BrownSavePath.ExportFileTxt, sb.ToString());
+        File.WriteAllText(BrowseSavePath.ExportFileTxt, sb.ToString());
         
         // UseShellExecute makes Windows open the text file with its associated program instead of
         // running it as an executable.
         psi = new ProcessStartInfo{
-            FileName = BrownSavePath.ExportFileTxt,
+            FileName = BrowseSavePath.ExportFileTxt,
             UseShellExecute = true
         };
         Process.Start(psi);
@@ -129,7 +129,7 @@ public partial class ExportLayerTxt:Window {
         
         //Read
 
-        bool result = new BrownSavePath().BrownOpenLayerFile();
+        bool result = new BrowseSavePath().BrowseOpenLayerFile();
         if(!result){
             return;
         }
@@ -145,7 +145,7 @@ public partial class ExportLayerTxt:Window {
             
             tx.Start("New LayerMapping");
 
-            dwgOptions.LayerMapping = BrownSavePath.ExportFileTxt;
+            dwgOptions.LayerMapping = BrowseSavePath.ExportFileTxt;
             ExportLayerTable exLayer = dwgOptions.GetExportLayerTable();
             dwgOptions.SetExportLayerTable(exLayer);
                 

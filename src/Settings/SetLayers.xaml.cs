@@ -83,7 +83,7 @@ public partial class SetLayers:Window{
             w.Show();
             w.GuideText.Text = TranslationManager.Translate("Msg_CopyDwgSettings", "Copy DWG settings...");
 
-            bool result = new BrownSavePath().BrownOpenRevitFiles(false);
+            bool result = new BrowseSavePath().BrowseOpenRevitFiles(false);
             if(!result){
                 w.Close();
                 return;
@@ -92,8 +92,8 @@ public partial class SetLayers:Window{
             // The source project is opened through OpenDocs with the path chosen in the file
             // dialog. One that was already open in the session is handed back as it is, and is
             // left open.
-            wasOpen = _vm.UiApp.Application.Documents.Cast<Document>().Any(d => string.Equals(d.PathName, BrownSavePath.PathX, StringComparison.OrdinalIgnoreCase));
-            docX = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrownSavePath.PathX, false, false, true, false);
+            wasOpen = _vm.UiApp.Application.Documents.Cast<Document>().Any(d => string.Equals(d.PathName, BrowseSavePath.RevitFilePath, StringComparison.OrdinalIgnoreCase));
+            docX = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrowseSavePath.RevitFilePath, false, false, true, false);
 
             // Choosing the active project as its own source is refused by comparing full paths.
             if(docX.PathName == _vm.Doc.PathName){
@@ -174,7 +174,7 @@ public partial class SetLayers:Window{
         
         //Read
 
-        bool result = new BrownSavePath().BrownOpenLayerFile();
+        bool result = new BrowseSavePath().BrowseOpenLayerFile();
         if(!result){
             return;
         }
@@ -187,7 +187,7 @@ public partial class SetLayers:Window{
             
             tx.Start("New LayerMapping");
 
-            dwgOptions.LayerMapping = BrownSavePath.ExportFileTxt;
+            dwgOptions.LayerMapping = BrowseSavePath.ExportFileTxt;
             ExportLayerTable exLayer = dwgOptions.GetExportLayerTable();
             dwgOptions.SetExportLayerTable(exLayer);
                 

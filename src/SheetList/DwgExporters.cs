@@ -150,7 +150,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
         // Only real drawing sheets are kept: templates and views of any other type are dropped.
         AllView = new FilteredElementCollector(Doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>().Where(v => !v.IsTemplate && v.ViewType == ViewType.DrawingSheet).ToList();
 
-        // Placeholder text that stays until BrownSavePath stores a chosen file or ReadJson loads a
+        // Placeholder text that stays until BrowseSavePath stores a chosen file or ReadJson loads a
         // saved path.
         Pathx = "Please select a file path!";
 
@@ -192,7 +192,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
     /// the document title, an underscore and the current date as MMddyy, e.g. a title Tower gives
     /// Tower_ followed by six digits for month, day and two-digit year.
     /// </summary>
-    public bool BrownSavePath()
+    public bool BrowseSavePath()
     {
         var nD=DateTime.Now.ToString("MMddyy");
         var saveFileDialog = new Microsoft.Win32.SaveFileDialog();

@@ -1,5 +1,5 @@
 /*
- * What the windows ask of the user and of Revit outside their own controls: BrownSavePath holds
+ * What the windows ask of the user and of Revit outside their own controls: BrowseSavePath holds
  * the file and folder pickers (each returns false when the user cancels and keeps the choice in a
  * static property), OpenDocs opens another project through Revit, and RevitCommandEndedMonitor
  * tells when the Revit command posted after it was made has ended.
@@ -12,28 +12,28 @@ using Microsoft.Win32;
 
 namespace LanvoRo.ThisApp;
 
-public class BrownSavePath
+public class BrowseSavePath
 {
     /// <summary>The chosen .rvt file.</summary>
-    public static string PathX { get; private set; }
+    public static string RevitFilePath { get; private set; }
     /// <summary>The chosen layer settings .txt file.</summary>
     public static string ExportFileTxt { get; private set; }
     /// <summary>The chosen output folder.</summary>
-    public static string FolderPathX { get; private set; }
+    public static string FolderPath { get; private set; }
 
-    public bool BrownFolder()
+    public bool BrowseFolder()
     {
         using var dialog = new System.Windows.Forms.FolderBrowserDialog
         {
             Description = TranslationManager.Translate("Title_SelectFolder", "Select output folder"),
-            SelectedPath = FolderPathX ?? string.Empty
+            SelectedPath = FolderPath ?? string.Empty
         };
         if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return false;
-        FolderPathX = dialog.SelectedPath;
+        FolderPath = dialog.SelectedPath;
         return true;
     }
 
-    public bool BrownOpenRevitFiles(bool multiSelect)
+    public bool BrowseOpenRevitFiles(bool multiSelect)
     {
         var dialog = new OpenFileDialog
         {
@@ -42,11 +42,11 @@ public class BrownSavePath
             Multiselect = multiSelect
         };
         if (dialog.ShowDialog() != true) return false;
-        PathX = dialog.FileName;
+        RevitFilePath = dialog.FileName;
         return true;
     }
 
-    public bool BrownSaveLayerFile(string settingName)
+    public bool BrowseSaveLayerFile(string settingName)
     {
         var dialog = new SaveFileDialog
         {
@@ -60,7 +60,7 @@ public class BrownSavePath
         return true;
     }
 
-    public bool BrownOpenLayerFile()
+    public bool BrowseOpenLayerFile()
     {
         var dialog = new OpenFileDialog
         {
