@@ -32,7 +32,6 @@ using Newtonsoft.Json;
 using Color = System.Windows.Media.Color;
 using DataFormatting = Newtonsoft.Json.Formatting;
 using FileSystem = Microsoft.VisualBasic.FileIO.FileSystem;
-using RevitMessageBox = LanvoRo.LanvoRoMessageBox.MyMsgBox;
 
 namespace LanvoRo.MultiLayout
 {
@@ -62,7 +61,7 @@ namespace LanvoRo.MultiLayout
         /// Serves both as the folder box placeholder and as a sentinel: PreRunning refuses to run
         /// while Browse still holds exactly this text.
         /// </summary>
-        private readonly string _pathWn = TranslationManager.Translate("Txt_SelectOutputFolder", "Select output folder...");
+        private readonly string _selectFolderText = TranslationManager.Translate("Txt_SelectOutputFolder", "Select output folder...");
         /// <summary>
         /// Read from the settings file in ReadExportSettings and written back unchanged by
         /// WriteExportSettings, so the stored value carries over from run to run.
@@ -121,10 +120,10 @@ namespace LanvoRo.MultiLayout
                 // one written there.
                 MainWindow.Title = string.Format(titleTemplate, AppConfig.AssemVersion);
                 _viewModel.NoAsIndicated = false;
-                Browse.Text = _pathWn;
+                Browse.Text = _selectFolderText;
                 // GetRelativePath leaves strings shorter than 50 characters as they are, so the
                 // placeholder is normally shown in full.
-                Browse2.Text = GetRelativePath(_pathWn);
+                Browse2.Text = GetRelativePath(_selectFolderText);
                 // The order of these entries matters: GetExportedName treats index 0 as number
                 // plus name and any other index as number only.
                 Filename.ItemsSource = new List<string>
@@ -192,7 +191,7 @@ namespace LanvoRo.MultiLayout
         /// Installs the built-in AutoCAD add-in, then checks that it exists. The status turns to
         /// BUILT-IN on success; otherwise WarningAddin switches the window to separate-file export.
         /// </summary>
-        private void CreateAcadBuitInAddin()
+        private void CreateAcadBuiltInAddin()
         {
             CreateAcadAddin.Install();
             if (CreateAcadAddin.CheckBuiltInAcadAddinExist())
@@ -242,7 +241,7 @@ namespace LanvoRo.MultiLayout
             // Covers the case where the picker was confirmed with no sheet ticked.
             if (ViewSheets.Count == 0)
             {
-                RevitMessageBox.Show(TranslationManager.Translate("Err_SelectSheetExport", "Please select at least one sheet to export!"), "LanvoRo Notification!");
+                MyMsgBox.Show(TranslationManager.Translate("Err_SelectSheetExport", "Please select at least one sheet to export!"), "LanvoRo Notification!");
                 return false;
             }
 
@@ -260,9 +259,9 @@ namespace LanvoRo.MultiLayout
                 if (!SelectingViews(sender, e))
                     return false;
 
-                if (Browse.Text == _pathWn || string.IsNullOrEmpty(Browse.Text))
+                if (Browse.Text == _selectFolderText || string.IsNullOrEmpty(Browse.Text))
                 {
-                    RevitMessageBox.Show(_pathWn, string.Empty, MessageBoxButton.OK,
+                    MyMsgBox.Show(_selectFolderText, string.Empty, MessageBoxButton.OK,
                         MessageBoxImage.Error);
                     return false;
                 }
@@ -271,7 +270,7 @@ namespace LanvoRo.MultiLayout
             }
             catch (Exception exception)
             {
-                RevitMessageBox.Show(exception.Message, string.Empty, MessageBoxButton.OK,
+                MyMsgBox.Show(exception.Message, string.Empty, MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 Logger.LogError(exception, AppConfig.Instance.Paths.LogPath);
                 return false;
@@ -331,7 +330,7 @@ namespace LanvoRo.MultiLayout
                 // path gives 265, which exceeds 260 and is refused.
                 if (_projectDir.FullName.Length + 50 > 260)
                 {
-                    RevitMessageBox.Show(
+                    MyMsgBox.Show(
                         TranslationManager.Translate("Err_PathTooLong", "File path is too long (over 260 characters). Please select a shorter path!"),
                         "LanvoRo Notification!");
                     return;
@@ -341,7 +340,7 @@ namespace LanvoRo.MultiLayout
                 var selectedSheets = ViewSheets?.ToList() ?? new List<ViewSheet>();
                 if (selectedSheets.Count == 0)
                 {
-                    RevitMessageBox.Show(TranslationManager.Translate("Err_NoSheetsExport", "No drawing sheets to export."), "LanvoRo Notification!");
+                    MyMsgBox.Show(TranslationManager.Translate("Err_NoSheetsExport", "No drawing sheets to export."), "LanvoRo Notification!");
                     return;
                 }
 
@@ -373,7 +372,7 @@ namespace LanvoRo.MultiLayout
 
                 if (progress.Data.IsCancelled)
                 {
-                    RevitMessageBox.Show(TranslationManager.Translate("Msg_ProcessCanceled", "Process canceled by user!"), "LanvoRo Notification!");
+                    MyMsgBox.Show(TranslationManager.Translate("Msg_ProcessCanceled", "Process canceled by user!"), "LanvoRo Notification!");
                     return;
                 }
 
@@ -397,7 +396,7 @@ namespace LanvoRo.MultiLayout
                 {
                     var skippedArr = skipped.ToArray();
                     var skippedTemplate = TranslationManager.Translate("Msg_SheetsSkipped", "Some sheets were skipped:\n{0}");
-                    RevitMessageBox.Show(string.Format(skippedTemplate, string.Join(", ", skippedArr)), "LanvoRo Notification!");
+                    MyMsgBox.Show(string.Format(skippedTemplate, string.Join(", ", skippedArr)), "LanvoRo Notification!");
                 }
             }
             catch (Exception ex)
@@ -438,7 +437,7 @@ namespace LanvoRo.MultiLayout
                     if (!Directory.Exists(projectPath)) continue;
                 }
 
-            RevitMessageBox.Show(TranslationManager.Translate("Err_PrepareFolder", "Cannot prepare the project folder after multiple attempts."), "LanvoRo Notification!");
+            MyMsgBox.Show(TranslationManager.Translate("Err_PrepareFolder", "Cannot prepare the project folder after multiple attempts."), "LanvoRo Notification!");
             return false;
         }
 
@@ -520,7 +519,7 @@ namespace LanvoRo.MultiLayout
                 Directory.CreateDirectory(directoryPath);
             }
 
-            RunIfError(vs, new DirectoryInfo(directoryPath));
+            ExportSheet(vs, new DirectoryInfo(directoryPath));
         }
 
         /// <summary>
@@ -539,7 +538,7 @@ namespace LanvoRo.MultiLayout
             return Regex.Replace(aVal ?? "Sheet", InvalidCharPattern, "");
         }
 
-        private void RunIfError(ViewSheet vs, DirectoryInfo directory)
+        private void ExportSheet(ViewSheet vs, DirectoryInfo directory)
         {
             // If stripping leaves nothing, the element id keeps the name unique, for example
             // "Sheet_" followed by the id value.
@@ -567,12 +566,12 @@ namespace LanvoRo.MultiLayout
             catch (IOException ex)
             {
                 // File system errors are reported without a retry.
-                RevitMessageBox.Show($"Export failed due to file system error:\n{ex.Message}",
+                MyMsgBox.Show($"Export failed due to file system error:\n{ex.Message}",
                     "LanvoRo Notification!", MessageBoxButton.OK, MessageBoxImage.None);
             }
             catch (Exception ex)
             {
-                RevitMessageBox.Show(ex.ToString(), string.Empty, MessageBoxButton.OK,
+                MyMsgBox.Show(ex.ToString(), string.Empty, MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 // Any other error is shown, then one retry follows with a new default
                 // DWGExportOptions, views still merged, that leaves the shared field untouched. A
@@ -620,7 +619,7 @@ namespace LanvoRo.MultiLayout
         {
             if (!_viewModel.AllView.Any())
             {
-                RevitMessageBox.Show(TranslationManager.Translate("Err_NoSheetsInProject", "There are no drawing sheets in the project!\nPlease create at least one."), "LanvoRo Notification!");
+                MyMsgBox.Show(TranslationManager.Translate("Err_NoSheetsInProject", "There are no drawing sheets in the project!\nPlease create at least one."), "LanvoRo Notification!");
                 SelectClick = false;
                 return;
             }
@@ -675,11 +674,11 @@ namespace LanvoRo.MultiLayout
                 }
 
                 // 3. NẾU KHÔNG CÓ CẢ BUILT-IN LẪN PREMIUM, MỚI TỰ CÀI BUILT-IN LÊN
-                CreateAcadBuitInAddin();
+                CreateAcadBuiltInAddin();
             }
             catch (Exception ex)
             {
-                RevitMessageBox.Show(ex.Message, "LanvoRo Notification!", MessageBoxButton.OK,
+                MyMsgBox.Show(ex.Message, "LanvoRo Notification!", MessageBoxButton.OK,
                     MessageBoxImage.None);
                 WarningAddin();
             }
@@ -717,7 +716,7 @@ namespace LanvoRo.MultiLayout
             }
             catch (Exception ex)
             {
-                var result = RevitMessageBox.Show(ex.Message, string.Empty, MessageBoxButton.OK,
+                var result = MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK,
                     MessageBoxImage.Question);
                 Close();
             }
@@ -778,7 +777,7 @@ namespace LanvoRo.MultiLayout
             catch (Exception ex)
             {
                 Logger.LogError(ex, AppConfig.Instance.Paths.LogPath);
-                RevitMessageBox.Show(ex.ToString(), "LanvoRo Notification!");
+                MyMsgBox.Show(ex.ToString(), "LanvoRo Notification!");
             }
         }
 
@@ -809,7 +808,7 @@ namespace LanvoRo.MultiLayout
 
             var printerSettingsMessage = TranslationManager.Translate("Msg_PrinterSettings",
                 "AutoCAD printer settings will be configured during execution!\nYou need to enable this option to open the settings.");
-            var result = RevitMessageBox.Show(printerSettingsMessage, string.Empty, MessageBoxButton.OKCancel,
+            var result = MyMsgBox.Show(printerSettingsMessage, string.Empty, MessageBoxButton.OKCancel,
                 MessageBoxImage.Information);
             if (result == MessageBoxResult.OK)
                 _viewModel.TurnOnPrinterSettings = true;
@@ -820,7 +819,7 @@ namespace LanvoRo.MultiLayout
 
         private void OpenFlyOut_OnClick(object sender, RoutedEventArgs e)
         {
-            FlyOutNa.Visibility = OpenFlyOut.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+            FlyOutPanel.Visibility = OpenFlyOut.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void WriteExportSheets()

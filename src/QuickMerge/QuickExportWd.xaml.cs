@@ -65,7 +65,7 @@ namespace LanvoRo.QuickMerge
 		/// Placeholder text kept in Browse until a folder is chosen; PreRunning treats it as "no
 		/// folder selected".
 		/// </summary>
-		private readonly string _pathWn = "Txt_SelectOutputFolder".Translate("Select output folder...");
+		private readonly string _selectFolderText = "Txt_SelectOutputFolder".Translate("Select output folder...");
 		/// <summary>
 		/// Round-tripped unchanged from the saved AcadPath setting into the next saved file.
 		/// </summary>
@@ -109,10 +109,10 @@ namespace LanvoRo.QuickMerge
 				MainWindow.Title = string.Format(titleTemp, AppConfig.AssemVersion);
 
 				_viewModel.NoAsIndicated = false;
-				Browse.Text = _pathWn;
+				Browse.Text = _selectFolderText;
 				// The placeholder is shorter than 50 characters, so GetRelativePath returns it
 				// unchanged.
-				Browse2.Text = GetRelativePath(_pathWn);
+				Browse2.Text = GetRelativePath(_selectFolderText);
 
 				_viewModel.ReadJson();
 				// The add-in check fills CadPaths before ReadExportSettings runs, because saved
@@ -143,7 +143,7 @@ namespace LanvoRo.QuickMerge
 			}
 		}
 
-		private void CreateAcadBuitInAddin()
+		private void CreateAcadBuiltInAddin()
 		{
 			CreateAcadAddin.Install();
 
@@ -245,9 +245,9 @@ namespace LanvoRo.QuickMerge
 
 				// Both the placeholder and an empty value mean no output folder; the placeholder
 				// text is also reused as the error message.
-				if (Browse.Text == _pathWn || string.IsNullOrEmpty(Browse.Text))
+				if (Browse.Text == _selectFolderText || string.IsNullOrEmpty(Browse.Text))
 				{
-					MyMsgBox.Show(_pathWn, string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
+					MyMsgBox.Show(_selectFolderText, string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
 					return false;
 				}
 
@@ -285,7 +285,7 @@ namespace LanvoRo.QuickMerge
 		}
 
 		/// <summary>
-		/// The raw sheet number is the DWG base name; RunIfError strips invalid characters
+		/// The raw sheet number is the DWG base name; ExportSheet strips invalid characters
 		/// afterwards.
 		/// </summary>
 		private string GetExportedName(ViewSheet vs)
@@ -502,13 +502,13 @@ namespace LanvoRo.QuickMerge
 		private void LastStepForExport(ViewSheet vs, string directoryPath)
 		{
 			SetExportSetting();
-			RunIfError(vs, new DirectoryInfo(directoryPath));
+			ExportSheet(vs, new DirectoryInfo(directoryPath));
 		}
 
 		/// <summary>
 		///     This method will export views to CAD file
 		/// </summary>
-		private void RunIfError(ViewSheet vs, DirectoryInfo directory)
+		private void ExportSheet(ViewSheet vs, DirectoryInfo directory)
 		{
 			// Removes characters matched by InvalidCharPattern, so a sheet number like "A-101.1"
 			// becomes "A-1011".
@@ -636,7 +636,7 @@ namespace LanvoRo.QuickMerge
 				else
 				{
 					// With no premium add-in, the built-in one is installed.
-					CreateAcadBuitInAddin();
+					CreateAcadBuiltInAddin();
 				}
 			}
 			catch (Exception e)

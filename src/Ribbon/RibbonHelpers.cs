@@ -88,11 +88,11 @@ namespace LanvoRo.Ribbon
             // Settings
             string btnTransferSetName = TranslationManager.Translate("Btn_TransferSettings", "Transfer Settings");
             string btnTransferTip = TranslationManager.Translate("Tooltip_TransferSettings", "Quickly export and import DWG layer settings.");
-            PushButtonData bntSettingDwgData = r.CreatePushButtonData(
+            PushButtonData btnSettingDwgData = r.CreatePushButtonData(
                 "LayerSettingDWG", btnTransferSetName, dllPath,
                 addinName + ".Settings.SettingDWGCmd", "ReserveLayer.png",
                 btnTransferTip, AppConfig.Instance.HelperPath);
-            main.AddItem(bntSettingDwgData);
+            main.AddItem(btnSettingDwgData);
 
             // License
             string btnLicenseName = TranslationManager.Translate("Btn_License", "License");
@@ -120,11 +120,11 @@ namespace LanvoRo.Ribbon
                 // already added stay on the ribbon even if this one is missing.
                 string btnLanguageName = TranslationManager.Translate("Btn_Language", "Language");
                 string btnLanguageTip = TranslationManager.Translate("Tooltip_Language", "Change language of the plugin.");
-                PushButtonData btnLanDataData = r.CreatePushButtonData(
+                PushButtonData btnLanguageData = r.CreatePushButtonData(
                     "TranslationLanvoRo", btnLanguageName, dllPath,
                     addinName + ".Localization.SelectLanguageCmd", "Translation32x32.png",
                     btnLanguageTip);
-                aboutPanel.AddItem(btnLanDataData);
+                aboutPanel.AddItem(btnLanguageData);
             }
             catch (Exception) { }
         }

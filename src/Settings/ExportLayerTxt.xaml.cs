@@ -124,7 +124,7 @@ public partial class ExportLayerTxt:Window {
     }
 
     //Import Layers button
-    private void ButtonBase_OnClick(object sender, RoutedEventArgs e){
+    private void ImportLayers_btn(object sender, RoutedEventArgs e){
         //Import Layers.txt into dwg settings
         
         //Read
@@ -184,8 +184,8 @@ public partial class ExportLayerTxt:Window {
                 tx.Commit();
             }
         }
-        catch(Exception excpt){
-            MyMsgBox.Show(excpt.Message,"LanvoRo Notification!", 
+        catch(Exception ex){
+            MyMsgBox.Show(ex.Message,"LanvoRo Notification!", 
                 MessageBoxButton.OK, MessageBoxImage.None);
             return;
         }

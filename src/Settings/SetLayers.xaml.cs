@@ -169,7 +169,7 @@ public partial class SetLayers:Window{
     }
     
     //Import Layers button
-    private void ButtonBase_OnClick(object sender, RoutedEventArgs e){
+    private void ImportLayers_btn(object sender, RoutedEventArgs e){
         //Import Layers.txt into dwg settings
         
         //Read

@@ -67,7 +67,7 @@ namespace LanvoRo.SheetList
         /// </summary>
         private void SetupLanguage()
         {
-            Window2.Title = TranslationManager.Translate("Title_SheetList", "SHEET LIST");
+            SheetListWindow.Title = TranslationManager.Translate("Title_SheetList", "SHEET LIST");
             Arrangement.Text = TranslationManager.Translate("Txt_Arrangement", "Arrangement:");
 
             AlignHorizontalCtrl.Content = TranslationManager.Translate("Rb_Horizontal", "Horizontal");
@@ -372,7 +372,7 @@ namespace LanvoRo.SheetList
         /// the bulk change has been applied. The next tick then affects only newly highlighted
         /// rows.
         /// </summary>
-        private void Click_Click(object sender, RoutedEventArgs e)
+        private void RowCheckBox_Click(object sender, RoutedEventArgs e)
         {
             DataGridDWG.UnselectAllCells();
         }

@@ -70,7 +70,7 @@ public partial class PluginInfo
     /// UseShellExecute hands the link's absolute URI to the shell to open; the routed event is then
     /// marked handled so no further handler acts on it.
     /// </summary>
-    private void HandleRequestNavigate1(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+    private void HandleRequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
     {
         var psi = new ProcessStartInfo
         {
