@@ -27,9 +27,9 @@ namespace LanvoRo.MultiLayout
 
             try
             {
-                using (TransactionGroup TG = new TransactionGroup(doc))
+                using (TransactionGroup transGroup = new TransactionGroup(doc))
                 {
-                    TG.Start("LML");
+                    transGroup.Start("LML");
                     ExportDWGoption.CreateAppExportSettings(doc);
 
                     var vm = new PribenexSheetsTo1DwgVm(uiApp);
@@ -42,7 +42,7 @@ namespace LanvoRo.MultiLayout
                         PluginActivityService.ReportError = "No Error ♥";
                     }
 
-                    TG.RollBack();
+                    transGroup.RollBack();
                     new PluginActivityService("LML");
                 }
 

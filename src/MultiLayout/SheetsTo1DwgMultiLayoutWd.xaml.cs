@@ -279,8 +279,7 @@ namespace LanvoRo.MultiLayout
 
         private bool StartRun(object sender, RoutedEventArgs e)
         {
-            var preRun = PreRunning(sender, e);
-            if (!preRun) return false;
+            if (!PreRunning(sender, e)) return false;
 
             try
             {
@@ -451,19 +450,18 @@ namespace LanvoRo.MultiLayout
             if (AddinStt?.Content == null) return;
             if (AddinStt.Content.ToString() == UNAVAILABLE) return;
 
-            String PathFile = null;
-            // If the chosen entry has no matching real path, PathFile stays null and is passed on
+            string acadPath = null;
+            // If the chosen entry has no matching real path, acadPath stays null and is passed on
             // as is.
             var index = _viewModel.CadPaths.IndexOf(_viewModel.CadPath);
             if (index >= 0 && index < _realAcadPaths.Count)
             {
-                PathFile = _realAcadPaths[index];
+                acadPath = _realAcadPaths[index];
             }
 
             try
             {
-                var run = new RunAutoCadBg(PathFile);
-                run.Run();
+                new RunAutoCadBg(acadPath).Run();
             }
             catch (Exception ex)
             {
@@ -530,12 +528,12 @@ namespace LanvoRo.MultiLayout
         /// </summary>
         private string GetFolderName(ViewSheet vs)
         {
-            var aVal = vs.get_Parameter(BuiltInParameter.SHEET_DATE)?.AsValueString();
+            var date = vs.get_Parameter(BuiltInParameter.SHEET_DATE)?.AsValueString();
 
-            if (string.IsNullOrEmpty(aVal))
-                aVal = vs.get_Parameter(BuiltInParameter.SHEET_ISSUE_DATE)?.AsValueString();
+            if (string.IsNullOrEmpty(date))
+                date = vs.get_Parameter(BuiltInParameter.SHEET_ISSUE_DATE)?.AsValueString();
 
-            return Regex.Replace(aVal ?? "Sheet", InvalidCharPattern, "");
+            return Regex.Replace(date ?? "Sheet", InvalidCharPattern, "");
         }
 
         private void ExportSheet(ViewSheet vs, DirectoryInfo directory)
@@ -605,8 +603,7 @@ namespace LanvoRo.MultiLayout
         /// </summary>
         private void btnBr_Click(object sender, RoutedEventArgs e)
         {
-            var isTrue = new BrowseSavePath().BrowseFolder();
-            if (!isTrue) return;
+            if (!new BrowseSavePath().BrowseFolder()) return;
             Browse.Text = _viewModel.DirPath = BrowseSavePath.FolderPath;
             Browse2.Text = GetRelativePath(Browse.Text);
         }
@@ -716,7 +713,7 @@ namespace LanvoRo.MultiLayout
             }
             catch (Exception ex)
             {
-                var result = MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK,
+                MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK,
                     MessageBoxImage.Question);
                 Close();
             }
@@ -864,8 +861,8 @@ namespace LanvoRo.MultiLayout
             try
             {
                 var readAllText = File.ReadAllText(AppConfig.Instance.Paths.AcadCmdFile);
-                var myDeserializeObject = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(readAllText);
-                _checkAcadSilentRunning = myDeserializeObject.RunAcadSilent;
+                var saved = JsonConvert.DeserializeObject<ExportSheetsClassForAcad>(readAllText);
+                _checkAcadSilentRunning = saved.RunAcadSilent;
             }
             catch
             {
@@ -909,26 +906,25 @@ namespace LanvoRo.MultiLayout
             try
             {
                 var readAllText = File.ReadAllText(AppConfig.Instance.Paths.MultilayoutsSetFile);
-                var myDeserializeObject = new ExportSettingsRvtClass();
-                myDeserializeObject = JsonConvert.DeserializeObject<ExportSettingsRvtClass>(readAllText);
-                _acadTemp = myDeserializeObject.AcadPath;
+                var saved = JsonConvert.DeserializeObject<ExportSettingsRvtClass>(readAllText);
+                _acadTemp = saved.AcadPath;
 
-                Browse.Text = myDeserializeObject.SaveFolder;
+                Browse.Text = saved.SaveFolder;
                 // A saved AutoCAD entry is applied only if that install was detected again this
                 // time; otherwise the first detected entry stays selected.
-                if (_viewModel.CadPaths.Contains(myDeserializeObject.CadPath))
-                    _viewModel.CadPath = myDeserializeObject.CadPath;
+                if (_viewModel.CadPaths.Contains(saved.CadPath))
+                    _viewModel.CadPath = saved.CadPath;
                 Browse2.Text = GetRelativePath(Browse.Text);
-                _viewModel.ChangeColorEntity = myDeserializeObject.ChangeColorEntity;
-                _viewModel.RasterToOle = myDeserializeObject.RasterToOle;
-                _viewModel.RunAcadVisible = myDeserializeObject.RunAcadVisible;
+                _viewModel.ChangeColorEntity = saved.ChangeColorEntity;
+                _viewModel.RasterToOle = saved.RasterToOle;
+                _viewModel.RunAcadVisible = saved.RunAcadVisible;
                 // An unavailable add-in keeps the separate-file export that WarningAddin chose.
-                _viewModel.NoMerging = myDeserializeObject.NoMerging || AddinStt.Content?.ToString() == UNAVAILABLE;
-                _viewModel.OpenFile2 = myDeserializeObject.OpenFile2;
-                _viewModel.ShowSettings = myDeserializeObject.ShowSettings;
-                _viewModel.MergeLayers = myDeserializeObject.MergeLayers;
-                _viewModel.AutoAudit = myDeserializeObject.AutoAudit;
-                _viewModel.GenSheetSetManager = myDeserializeObject.GenSheetSetManager;
+                _viewModel.NoMerging = saved.NoMerging || AddinStt.Content?.ToString() == UNAVAILABLE;
+                _viewModel.OpenFile2 = saved.OpenFile2;
+                _viewModel.ShowSettings = saved.ShowSettings;
+                _viewModel.MergeLayers = saved.MergeLayers;
+                _viewModel.AutoAudit = saved.AutoAudit;
+                _viewModel.GenSheetSetManager = saved.GenSheetSetManager;
             }
             catch
             {
@@ -961,9 +957,9 @@ namespace LanvoRo.MultiLayout
             try
             {
                 var readAllText = File.ReadAllText(AppConfig.Instance.Paths.PrinterSettingsFile);
-                var myDeserializeObject = JsonConvert.DeserializeObject<AcadPrinters>(readAllText);
-                SePrinter.Text = myDeserializeObject.SePrinter;
-                SeSize.Text = myDeserializeObject.SeSize;
+                var saved = JsonConvert.DeserializeObject<AcadPrinters>(readAllText);
+                SePrinter.Text = saved.SePrinter;
+                SeSize.Text = saved.SeSize;
             }
             catch (Exception)
             {

@@ -34,16 +34,16 @@ namespace LanvoRo.QuickMerge
             // A failed check ends the command before the group is opened.
             if (!authService.CheckLicenseAndLogin())
             {
-                return Autodesk.Revit.UI.Result.Cancelled;
+                return Result.Cancelled;
             }
 
             try
             {
-                using (TransactionGroup TG = new TransactionGroup(doc))
+                using (TransactionGroup transGroup = new TransactionGroup(doc))
                 {
                     // CreateAppExportSettings runs inside the group, so anything it commits is
                     // undone by the rollback below.
-                    TG.Start("LTM");
+                    transGroup.Start("LTM");
                     ExportDWGoption.CreateAppExportSettings(doc);
 
 
@@ -52,7 +52,7 @@ namespace LanvoRo.QuickMerge
                     var form = new QuickExportWd(vm);
 
                     // 🔹 Gán parent window trước khi show
-                    new System.Windows.Interop.WindowInteropHelper(form as System.Windows.Window)
+                    new System.Windows.Interop.WindowInteropHelper(form)
                     {
                         // Owning the dialog by Revit's main window keeps the modal window tied to
                         // and above Revit.
@@ -68,7 +68,7 @@ namespace LanvoRo.QuickMerge
                     }
 
                     // Rolling back discards every transaction committed within the group.
-                    TG.RollBack(); // commit or rollback if needed
+                    transGroup.RollBack(); // commit or rollback if needed
 
                     new PluginActivityService("LTM");
                 }

@@ -266,15 +266,14 @@ namespace LanvoRo.QuickMerge
 		/// </summary>
 		private bool StartRun(object sender, RoutedEventArgs e)
 		{
-			var running = PreRunning(sender, e);
-			if (running == false) return false;
+			if (PreRunning(sender, e) == false) return false;
 			try
 			{
 				// SettingList and DWGSettings are parallel lists. If SelectedSL is missing,
 				// IndexOf gives -1, the indexer throws, and the options already in
 				// dwgExportOptions are kept.
-				var jsonTest = _viewModel.DWGSettings[_viewModel.SettingList.IndexOf(_viewModel.SelectedSL)];
-				dwgExportOptions = jsonTest.GetDWGExportOptions();
+				var dwgSetting = _viewModel.DWGSettings[_viewModel.SettingList.IndexOf(_viewModel.SelectedSL)];
+				dwgExportOptions = dwgSetting.GetDWGExportOptions();
 			}
 			catch (Exception)
 			{
@@ -362,9 +361,8 @@ namespace LanvoRo.QuickMerge
 					return;
 				}
 
-				// With a single argument Path.Combine returns the project title itself, so
 				// FileName in the scale JSON is the document title.
-				_fileName = Path.Combine(projectTitle);
+				_fileName = projectTitle;
 				_viewModel.WriteJson();
 				// The settings and both scale files are written before RunAcad, which comes last.
 				WriteExportSettings();
@@ -549,10 +547,10 @@ namespace LanvoRo.QuickMerge
 		{
 			// Builds on the last saved export setup, not the selected one; with no saved setups
 			// the current options stay as they are.
-			var jsonTest = _viewModel.DWGSettings.LastOrDefault();
-			if (jsonTest != null)
+			var dwgSetting = _viewModel.DWGSettings.LastOrDefault();
+			if (dwgSetting != null)
 			{
-				dwgExportOptions = jsonTest.GetDWGExportOptions();
+				dwgExportOptions = dwgSetting.GetDWGExportOptions();
 				dwgExportOptions.MergedViews = true; // Force merged views
 				// Forces an older DWG version, hidden reference planes and approximate text on top
 				// of the saved setup.
@@ -567,8 +565,7 @@ namespace LanvoRo.QuickMerge
 		/// </summary>
 		private void btnBr_Click(object sender, RoutedEventArgs e)
 		{
-			var result = new BrowseSavePath().BrowseFolder();
-			if (!result) return;
+			if (!new BrowseSavePath().BrowseFolder()) return;
 			// Stores the chosen folder in both the hidden full-path box and the view model; the
 			// visible box shows a shortened form.
 			Browse.Text = _viewModel.DirPath = BrowseSavePath.FolderPath;
@@ -680,7 +677,7 @@ namespace LanvoRo.QuickMerge
 			}
 			catch (Exception ex)
 			{
-				var result = MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Question);
+				MyMsgBox.Show(ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Question);
 				Close();
 			}
 		}
@@ -769,8 +766,7 @@ namespace LanvoRo.QuickMerge
 				// A missing or unreadable file, or JSON that deserializes to null, ends in the
 				// catch below and keeps the current defaults.
 				var setting = File.ReadAllText(AppConfig.Instance.Paths.MultilayoutsSetFile);
-				var jsonResult = new ExportSettingsRvtClass();
-				jsonResult = JsonConvert.DeserializeObject<ExportSettingsRvtClass>(setting);
+				var jsonResult = JsonConvert.DeserializeObject<ExportSettingsRvtClass>(setting);
 				_acadTemp = jsonResult.AcadPath;
 				Browse.Text = jsonResult.SaveFolder;
 				// A saved AutoCAD entry is restored only if that install is still detected.
@@ -814,7 +810,7 @@ namespace LanvoRo.QuickMerge
 			{
 				// Reads the ScaleSettings file that WriteLayoutScaleSettings writes, not the
 				// ScaleList file.
-				var filePath = Path.Combine(AppConfig.Instance.Paths.ScaleSettings);
+				var filePath = AppConfig.Instance.Paths.ScaleSettings;
 				var json = File.ReadAllText(filePath);
 				var info = JsonConvert.DeserializeObject<LayoutScaleInfo>(json);
 				txtTemplatePath.Text = info!.TemplatePath;

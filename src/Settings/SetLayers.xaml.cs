@@ -77,7 +77,7 @@ public partial class SetLayers:Window{
         // block included.
         WelcomeWpf w = new WelcomeWpf();
         w.Owner = this;
-        Document docX = null;
+        Document sourceDoc = null;
         bool wasOpen = false;
         try{
             w.Show();
@@ -93,10 +93,10 @@ public partial class SetLayers:Window{
             // dialog. One that was already open in the session is handed back as it is, and is
             // left open.
             wasOpen = _vm.UiApp.Application.Documents.Cast<Document>().Any(d => string.Equals(d.PathName, BrowseSavePath.RevitFilePath, StringComparison.OrdinalIgnoreCase));
-            docX = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrowseSavePath.RevitFilePath, false, false, true, false);
+            sourceDoc = (Document)OpenDocs.OpenDocumentFile(_vm.UiApp, BrowseSavePath.RevitFilePath, false, false, true, false);
 
             // Choosing the active project as its own source is refused by comparing full paths.
-            if(docX.PathName == _vm.Doc.PathName){
+            if(sourceDoc.PathName == _vm.Doc.PathName){
                 w.Close();
                 MyMsgBox.Show(TranslationManager.Translate("Err_SelfTransfer", "The model cannot be transferred by itself!"),"LanvoRo Notification!",
                     MessageBoxButton.OK,MessageBoxImage.None);
@@ -105,14 +105,14 @@ public partial class SetLayers:Window{
             
             // Every ExportDWGSettings element of the source project is collected; an empty result
             // closes the source without saving, unless it was already open, and stops.
-            List<ExportDWGSettings> docXDwgSettings = new FilteredElementCollector(docX)
+            List<ExportDWGSettings> sourceDwgSettings = new FilteredElementCollector(sourceDoc)
                 .OfClass(typeof(ExportDWGSettings)).Cast<ExportDWGSettings>().ToList();
-            if(!docXDwgSettings.Any()){
+            if(!sourceDwgSettings.Any()){
                 w.Close();
                 MyMsgBox.Show(TranslationManager.Translate("Err_NoDwgSettings", "No DWG settings are present in the .rvt file!"),"LanvoRo Notification!",
                     MessageBoxButton.OK,MessageBoxImage.None);
-                if(!docX.IsLinked && !wasOpen){
-                    docX.Close(false);
+                if(!sourceDoc.IsLinked && !wasOpen){
+                    sourceDoc.Close(false);
                 }
                 return;
             } 
@@ -122,7 +122,7 @@ public partial class SetLayers:Window{
                 // Settings are matched by name: with A and B in the source and only A in the
                 // active document, A's options are overwritten and B is created with its source
                 // options, all in one transaction.
-                foreach (ExportDWGSettings dwgSetting in docXDwgSettings){
+                foreach (ExportDWGSettings dwgSetting in sourceDwgSettings){
                     ExportDWGSettings findSetting = ExportDWGSettings.FindByName(_vm.Doc, dwgSetting.Name);
                     if(findSetting != null){
                         findSetting.SetDWGExportOptions(dwgSetting.GetDWGExportOptions());
@@ -136,16 +136,16 @@ public partial class SetLayers:Window{
             
             // A source document that is also linked into the session, or was already open, stays
             // open; otherwise it is closed without saving, since nothing in it was changed.
-            if(!docX.IsLinked && !wasOpen){
-                docX.Close(false);
+            if(!sourceDoc.IsLinked && !wasOpen){
+                sourceDoc.Close(false);
             }
         }
         catch(Exception exception){
             // Any Revit or file error is shown to the user, and the finally block still closes the
             // waiting window. A source that was opened for the transfer is closed without saving.
             MyMsgBox.Show(exception.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
-            if(docX != null && docX.IsValidObject && !docX.IsLinked && !wasOpen){
-                docX.Close(false);
+            if(sourceDoc != null && sourceDoc.IsValidObject && !sourceDoc.IsLinked && !wasOpen){
+                sourceDoc.Close(false);
             }
         }
         finally{

@@ -194,7 +194,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
     /// </summary>
     public bool BrowseSavePath()
     {
-        var nD=DateTime.Now.ToString("MMddyy");
+        var date=DateTime.Now.ToString("MMddyy");
         var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
         var str = Path.GetTempPath() + "\\FQUL";
         // Path.GetFullPath normalizes the combined temp path before it becomes the dialog's
@@ -208,7 +208,7 @@ public class PribenexSheetsTo1DwgVm : ViewModelBase
         saveFileDialog.FilterIndex = 1;
         saveFileDialog.RestoreDirectory = true;
         
-        saveFileDialog.FileName = Doc.Title + "_" + nD; // default file name
+        saveFileDialog.FileName = Doc.Title + "_" + date; // default file name
         if (saveFileDialog.ShowDialog() == true)
         {
             Pathx = saveFileDialog.FileName;

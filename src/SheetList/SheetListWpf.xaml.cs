@@ -409,18 +409,16 @@ namespace LanvoRo.SheetList
         {
             try
             {
-                var jsonZip = new SheetListClass();
-                jsonZip.DocTitle = _vm.Doc.Title;
+                var memory = new SheetListClass();
+                memory.DocTitle = _vm.Doc.Title;
 
-                var allZip = _vm.AllViewsExtension;
+                var tickedNumbers = from sheet in _vm.AllViewsExtension where sheet.IsSelected select sheet.SheetNumber;
 
-                var linqZip = from sheet in allZip where sheet.IsSelected select sheet.SheetNumber;
+                memory.SelectedSheets = tickedNumbers.ToList();
+                memory.AlignHorizontal = _vm.AlignHorizontal;
+                memory.AlignVertical = _vm.AlignVertical;
 
-                jsonZip.SelectedSheets = linqZip.ToList();
-                jsonZip.AlignHorizontal = _vm.AlignHorizontal;
-                jsonZip.AlignVertical = _vm.AlignVertical;
-
-                string json = JsonConvert.SerializeObject(jsonZip, Formatting.Indented);
+                string json = JsonConvert.SerializeObject(memory, Formatting.Indented);
                 File.WriteAllText(AppConfig.Instance.Paths.SheetListMemFile, json);
             }
             catch (Exception)
@@ -490,7 +488,7 @@ namespace LanvoRo.SheetList
 
                 for (int i = 0; i < config.Rules.Count; i++)
                 {
-                    if (i >= 6) break;
+                    if (i >= SortSheetsWindow.MaxRules) break;
 
                     var rule = config.Rules[i];
                     
@@ -607,11 +605,11 @@ namespace LanvoRo.SheetList
         /// </summary>
         private void DataGrid_Drop(object sender, DragEventArgs e)
         {
-            var targetRow = GetDataGridRow((e.OriginalSource as DependencyObject));
+            var targetRow = GetDataGridRow(e.OriginalSource as DependencyObject);
             
             if (targetRow == null) return;
             
-            var targetItem = ((FrameworkElement)targetRow).DataContext as ViewExtensionSheet;
+            var targetItem = targetRow.DataContext as ViewExtensionSheet;
             if (_sourceItem != null && targetItem != null && _sourceItem != targetItem)
             {
                 var collection = _vm.AllViewsExtension;

@@ -14,7 +14,7 @@ namespace LanvoRo.SheetList.SortSheetWd
 {
     public partial class SortSheetsWindow : Window
     {
-        private const int MaxRules = 6;
+        public const int MaxRules = 6;
         private readonly List<ComboBox> _pickers = new List<ComboBox>();
 
         public List<SortParameter> SelectedSortRules { get; } = new List<SortParameter>();
