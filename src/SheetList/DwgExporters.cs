@@ -398,10 +398,9 @@ public class NumericComparer : IComparer
     /// </summary>
     public int Compare(object x, object y)
     {
-        if (x is string && y is string)
+        if (x is string a && y is string b)
         {
-            int result = StringLogicalComparer.Compare((string)x, (string)y);
-            return result;
+            return StringLogicalComparer.Compare(a, b);
         }
 
         return -1; // Default comparison for non-strings
@@ -431,14 +430,14 @@ public static class InitParametersClass
         {
             new() { ParamName = None },
         };
-        var firstOrDefault = allSheetViews.FirstOrDefault();
-        if (firstOrDefault == null)
+        var firstSheet = allSheetViews.FirstOrDefault();
+        if (firstSheet == null)
         {
             return paraList;
         }
         var elementProperties = new Dictionary<string, SortSheetWd.SortParameter>();
 
-        foreach (Parameter parameter in firstOrDefault.Parameters)
+        foreach (Parameter parameter in firstSheet.Parameters)
         {
             if (string.IsNullOrWhiteSpace(parameter.Definition.Name)) continue;
             // For duplicate names, e.g. two parameters both named Comments, the first one met is
